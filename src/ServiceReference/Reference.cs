@@ -20,6 +20,7 @@ namespace KactusAppServerClient.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmNovtuWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmNovtuWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmNovtuWCF/AS_GetParams", ReplyAction="http://kactus/IKNmNovtuWCF/AS_GetParamsResponse")]
