@@ -9,7 +9,6 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Threading;
-using System.Xml;
 using Mono.Data.Sqlite;
 using KactusAppServerClient.ServiceReference;
 

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using KactusAppServerClient;
 
 namespace KactusAppServerClient.Tests
 {
