@@ -89,9 +89,9 @@ namespace KactusAppServer
             return Array.ConvertAll(filas, fila => ((object[])fila)[indice]);
         }
 
-        static string PrimeraColumna(string ProviderName)
+        static object[] Columnas(string ProviderName)
         {
-            return (string)Columna(Consultar("PRAGMA table_info(" + ProviderName + ")", null), 1)[0];
+            return Columna(Consultar("PRAGMA table_info(" + ProviderName + ")", null), 1);
         }
 
         static string Marcadores(int cantidad)
@@ -189,20 +189,20 @@ namespace KactusAppServer
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             ValidarSesion();
-            return Columna(Consultar("PRAGMA table_info(" + ProviderName + ")", null), 1);
+            return Columnas(ProviderName);
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             ValidarSesion();
-            object[] filas = Consultar("SELECT * FROM " + ProviderName + " WHERE " + PrimeraColumna(ProviderName) + " = ?", new object[] { Row });
+            object[] filas = Consultar("SELECT * FROM " + ProviderName + " WHERE " + Columnas(ProviderName)[0] + " = ?", new object[] { Row });
             return filas.Length == 0 ? null : filas[0];
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
             ValidarSesion();
-            return Consultar("SELECT * FROM " + ProviderName + " WHERE " + PrimeraColumna(ProviderName) + " IN (" + Marcadores(Data.Length) + ")", Data);
+            return Consultar("SELECT * FROM " + ProviderName + " WHERE " + Columnas(ProviderName)[0] + " IN (" + Marcadores(Data.Length) + ")", Data);
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
