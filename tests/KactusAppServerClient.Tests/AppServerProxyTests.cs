@@ -41,6 +41,11 @@ namespace KactusAppServerClient.Tests
             Assert.Equal("Debe indicar el usuario", error);
             Assert.Equal(0, nuevo.ProgramLogin(new object[] { "luis", "clave" }, out object datos, out error));
             Assert.Equal(new object[] { "luis" }, datos);
+            using AppServerProxy sinServidor = new AppServerProxy();
+            sinServidor.Set_Appserver("localhost:1", "KNmNovtu");
+            Assert.Equal(1, sinServidor.ProgramLogin(new object[] { "luis", "clave" }, out datos, out error));
+            Assert.Contains("localhost:1", error);
+            Assert.Throws<COMException>(() => sinServidor.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
         }
 
         [Fact]
