@@ -8,7 +8,7 @@ namespace KactusAppServerClient
     Guid("0976BA82-72AD-4E82-9ED3-54F7727C0B16")]
     public interface IAppServerProxy
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
         int ProgramLogin(Object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
