@@ -439,9 +439,7 @@ namespace KactusAppServerClient
             try
             {
                 object[] arrData = (object[])(pDataIN);
-                int intRetorno = com.GenerarRMT(arrData);
-
-                return intRetorno;
+                return com.GenerarRMT(arrData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
